@@ -3,7 +3,6 @@ using System.ComponentModel;
 
 using AudioBookPlayer.Kernel.IO;
 using AudioBookPlayer.Kernel;
-using AudioBookPlayer.Kernel.Configuration;
 using Xamarin.Forms;
 
 using Mp3 = MediaManager;
@@ -717,7 +716,7 @@ namespace AudioBookPlayer
         
 
 
-        private void ON_Current_PositionChanged(object sender, PositionChangedEventArgs e){
+        private void ON_Current_PositionChanged(object sender, MediaManager.Playback.PositionChangedEventArgs e){
         
             // Position events are ignored unless the state is Play, so the Seeking state set
             // during a repeat pause stops these events from counting the same block end again.

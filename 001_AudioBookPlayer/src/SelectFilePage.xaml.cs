@@ -1,5 +1,4 @@
 using AudioBookPlayer.Kernel.IO;
-using AudioBookPlayer.ViewPlayer;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
 using System;

@@ -15,6 +15,7 @@ using AndroidX.Core.App;
 using Android.Database;
 using Android.Net;
 
+[assembly: Xamarin.Forms.Dependency(typeof(AudioBookPlayer.Droid.Kernel.IO.Directory_Android))]
 namespace AudioBookPlayer.Droid.Kernel.IO
 {
     /// <summary>

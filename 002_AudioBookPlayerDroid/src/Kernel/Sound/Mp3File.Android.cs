@@ -6,6 +6,7 @@ using MediaManager.Playback;
 using MediaManager.Media;
 using MediaManager.Queue;
 
+[assembly: Xamarin.Forms.Dependency(typeof(AudioBookPlayer.Droid.Kernel.Sound.Mp3File_Android))]
 namespace AudioBookPlayer.Droid.Kernel.Sound
 {
     /// <summary>

@@ -1,0 +1,155 @@
+// Stand-in for the MediaManager plug-in: the phone's audio player. No sound is made; a clock of its
+// own moves the position in real time while it plays and reports it about every half second.
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+using MediaManager.Library;
+using MediaManager.Media;
+using MediaManager.Playback;
+using MediaManager.Player;
+using MediaManager.Queue;
+
+namespace MediaManager
+{
+    public static class CrossMediaManager
+    {
+        public static MediaManagerImplementation Current { get; } = new MediaManagerImplementation();
+    }
+
+    public class MediaManagerImplementation
+    {
+        readonly object _lock = new object();
+        readonly Stopwatch _clock = new Stopwatch();
+        TimeSpan _startPosition;
+        int _changes;
+        Thread _ticker;
+
+        public event EventHandler<PositionChangedEventArgs> PositionChanged;
+        public event EventHandler<StateChangedEventArgs> StateChanged;
+        public event EventHandler<MediaItemEventArgs> MediaItemChanged;
+
+        public IMediaExtractor Extractor { get; } = new MediaExtractor();
+        public MediaQueue Queue { get; } = new MediaQueue();
+        public MediaPlayerState State { get; private set; } = MediaPlayerState.Stopped;
+        public TimeSpan Duration => Queue.Current?.Duration ?? TimeSpan.Zero;
+
+        public TimeSpan Position
+        {
+            get { lock (_lock) return _startPosition + _clock.Elapsed; }
+        }
+
+        public void Init()
+        {
+        }
+
+        public bool IsPlaying() => State == MediaPlayerState.Playing;
+
+        public async Task<IMediaItem> Play(string uri)
+        {
+            Queue.Current = await Extractor.CreateMediaItem(uri);
+            MediaItemChanged?.Invoke(this, new MediaItemEventArgs(Queue.Current));
+            await set(TimeSpan.Zero, MediaPlayerState.Playing);
+            return Queue.Current;
+        }
+
+        public Task Play() => set(Position, MediaPlayerState.Playing);
+
+        public Task Pause() => set(Position, MediaPlayerState.Paused);
+
+        public Task Stop() => set(TimeSpan.Zero, MediaPlayerState.Stopped);
+
+        public Task SeekTo(TimeSpan position) => set(position, State);
+
+        Task set(TimeSpan position, MediaPlayerState state)
+        {
+            lock (_lock)
+            {
+                _changes++;
+                _startPosition = position;
+                _clock.Reset();
+                if (state == MediaPlayerState.Playing)
+                {
+                    _clock.Start();
+                }
+                State = state;
+                if (_ticker == null)
+                {
+                    _ticker = new Thread(tick) { IsBackground = true };
+                    _ticker.Start();
+                }
+            }
+            StateChanged?.Invoke(this, new StateChangedEventArgs(state));
+            return Task.CompletedTask;
+        }
+
+        // One event at a time: a handler that blocks holds back the next report.
+        void tick()
+        {
+            while (true)
+            {
+                Thread.Sleep(500);
+                int changes;
+                TimeSpan position;
+                lock (_lock)
+                {
+                    if (State != MediaPlayerState.Playing)
+                    {
+                        continue;
+                    }
+                    changes = _changes;
+                    position = _startPosition + _clock.Elapsed;
+                }
+                bool atEnd = position >= Duration;
+                PositionChanged?.Invoke(this, new PositionChangedEventArgs(atEnd ? Duration : position));
+                lock (_lock)
+                {
+                    if (!atEnd || changes != _changes)
+                    {
+                        continue;
+                    }
+                }
+                set(Duration, MediaPlayerState.Stopped);
+            }
+        }
+    }
+}
+
+namespace MediaManager.Player
+{
+    public enum MediaPlayerState
+    {
+        Stopped,
+        Loading,
+        Buffering,
+        Playing,
+        Paused,
+        Failed
+    }
+}
+
+namespace MediaManager.Playback
+{
+    public class PositionChangedEventArgs : EventArgs
+    {
+        public PositionChangedEventArgs(TimeSpan position) => Position = position;
+
+        public TimeSpan Position { get; }
+    }
+
+    public class StateChangedEventArgs : EventArgs
+    {
+        public StateChangedEventArgs(MediaPlayerState state) => State = state;
+
+        public MediaPlayerState State { get; }
+    }
+}
+
+namespace MediaManager.Queue
+{
+    /// <summary>Holds the item the player has loaded.</summary>
+    public class MediaQueue
+    {
+        public IMediaItem Current { get; set; }
+    }
+}
