@@ -425,7 +425,7 @@ namespace AudioBookPlayer
                         createBlocks(_dataMp3.LenMp3);
                         if (_dataMp3.MostRecentFile != null)
                         {
-                            if (_dataMp3.MostRecentFile.TimeUnits == 0)
+                            if (mp3File.TimeUnits == 0)
                             {
                                 cbBlockTimeUnits.SelectedIndex = 0;
                             }
@@ -943,7 +943,8 @@ namespace AudioBookPlayer
 
         /// <summary>
         /// Counts one more play of the current block at the end of the media. When the repeats are
-        /// used up it goes back to block 0; otherwise it pauses, waits and plays the block again.
+        /// used up it goes back to block 0 and playback stops; otherwise it pauses, waits and plays
+        /// the block again.
         /// </summary>
         private async Task<int> checkRepeatBlockEnd(){
             
@@ -957,6 +958,8 @@ namespace AudioBookPlayer
             currentBlock.CurrentRepeat++;    
             if(currentBlock.CurrentRepeat >= _blockAudioConfig.RepeatTimes){
                 _currentBlock = 0;
+                _currentSecondsPlay = 0;
+                await stopMp3File();
             }else{
                 _currentSecondsPlay = currentBlock.Start;
     
@@ -1461,13 +1464,9 @@ namespace AudioBookPlayer
             moveToIndexBlock(_currentBlock);
         }
 
-        /// <summary>
-        /// The cast applies before the multiply, so half-second steps are dropped: 1.5 gives 1000
-        /// ms, not 1500.
-        /// </summary>
         private void stepperSubtitlesSync_ValueChanged(object sender, ValueChangedEventArgs e)
         {
-            _miliSecondToSycnSubtitles = (int)e.NewValue*1000;
+            _miliSecondToSycnSubtitles = (int)(e.NewValue*1000);
             if(_currentMP3 != null){
                 _currentMP3.TimeToSync_ms = _miliSecondToSycnSubtitles;
             }
