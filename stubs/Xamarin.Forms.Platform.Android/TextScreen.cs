@@ -144,6 +144,7 @@ namespace Xamarin.Forms.Platform.Android
                     Console.WriteLine(view.StyleId == null ? shows : $"{view.StyleId}: {shows}");
                 }
             }
+            Console.Write("> ");
         }
 
         static string describe(View view)
