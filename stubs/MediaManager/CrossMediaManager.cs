@@ -22,7 +22,6 @@ namespace MediaManager
         readonly object _lock = new object();
         readonly Stopwatch _clock = new Stopwatch();
         TimeSpan _startPosition;
-        int _changes;
         Thread _ticker;
 
         public event EventHandler<PositionChangedEventArgs> PositionChanged;
@@ -61,11 +60,11 @@ namespace MediaManager
 
         public Task SeekTo(TimeSpan position) => set(position, State);
 
+        // Commands and reports are taken one at a time, in order, as on the phone's main thread.
         Task set(TimeSpan position, MediaPlayerState state)
         {
             lock (_lock)
             {
-                _changes++;
                 _startPosition = position;
                 _clock.Reset();
                 if (state == MediaPlayerState.Playing)
@@ -78,38 +77,35 @@ namespace MediaManager
                     _ticker = new Thread(tick) { IsBackground = true };
                     _ticker.Start();
                 }
+                StateChanged?.Invoke(this, new StateChangedEventArgs(state));
             }
-            StateChanged?.Invoke(this, new StateChangedEventArgs(state));
             return Task.CompletedTask;
         }
 
-        // One event at a time: a handler that blocks holds back the next report.
+        // A handler that blocks holds back the next report and the next command.
         void tick()
         {
             while (true)
             {
                 Thread.Sleep(500);
-                int changes;
-                TimeSpan position;
                 lock (_lock)
                 {
                     if (State != MediaPlayerState.Playing)
                     {
                         continue;
                     }
-                    changes = _changes;
-                    position = _startPosition + _clock.Elapsed;
-                }
-                bool atEnd = position >= Duration;
-                PositionChanged?.Invoke(this, new PositionChangedEventArgs(atEnd ? Duration : position));
-                lock (_lock)
-                {
-                    if (!atEnd || changes != _changes)
+                    TimeSpan position = Position;
+                    if (position < Duration)
                     {
+                        PositionChanged?.Invoke(this, new PositionChangedEventArgs(position));
                         continue;
                     }
+                    PositionChanged?.Invoke(this, new PositionChangedEventArgs(Duration));
+                    if (State == MediaPlayerState.Playing && Position >= Duration)
+                    {
+                        set(Duration, MediaPlayerState.Stopped);
+                    }
                 }
-                set(Duration, MediaPlayerState.Stopped);
             }
         }
     }

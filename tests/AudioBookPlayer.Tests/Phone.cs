@@ -59,6 +59,14 @@ namespace AudioBookPlayer.Tests
             return path;
         }
 
+        /// <summary>Chooses a file through the picker on the select page and goes back to play it.</summary>
+        public void Open(string path)
+        {
+            Send("tap currentMp3FileButton");
+            Send("tap More files...", path);
+            Send("back");
+        }
+
         public string Send(params string[] lines)
         {
             int from;
