@@ -22,6 +22,7 @@ namespace MediaManager
         readonly object _lock = new object();
         readonly Stopwatch _clock = new Stopwatch();
         TimeSpan _startPosition;
+        bool _itemChanged;
         Thread _ticker;
 
         public event EventHandler<PositionChangedEventArgs> PositionChanged;
@@ -46,8 +47,12 @@ namespace MediaManager
 
         public async Task<IMediaItem> Play(string uri)
         {
-            Queue.Current = await Extractor.CreateMediaItem(uri);
-            MediaItemChanged?.Invoke(this, new MediaItemEventArgs(Queue.Current));
+            IMediaItem item = await Extractor.CreateMediaItem(uri);
+            lock (_lock)
+            {
+                Queue.Current = item;
+                _itemChanged = true;
+            }
             await set(TimeSpan.Zero, MediaPlayerState.Playing);
             return Queue.Current;
         }
@@ -82,7 +87,8 @@ namespace MediaManager
             return Task.CompletedTask;
         }
 
-        // A handler that blocks holds back the next report and the next command.
+        // Reports the item it started, then the position. A handler that blocks holds back the next
+        // report and the next command.
         void tick()
         {
             while (true)
@@ -90,6 +96,11 @@ namespace MediaManager
                 Thread.Sleep(500);
                 lock (_lock)
                 {
+                    if (_itemChanged)
+                    {
+                        _itemChanged = false;
+                        MediaItemChanged?.Invoke(this, new MediaItemEventArgs(Queue.Current));
+                    }
                     if (State != MediaPlayerState.Playing)
                     {
                         continue;
