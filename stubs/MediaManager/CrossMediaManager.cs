@@ -127,11 +127,8 @@ namespace MediaManager.Player
     public enum MediaPlayerState
     {
         Stopped,
-        Loading,
-        Buffering,
         Playing,
-        Paused,
-        Failed
+        Paused
     }
 }
 

@@ -47,7 +47,6 @@ namespace Xamarin.Forms.Platform.Android
             {
                 case NamedSize.Micro: return 10;
                 case NamedSize.Small: return 14;
-                case NamedSize.Large: return 22;
                 default: return 18;
             }
         }

@@ -10,26 +10,14 @@ namespace AudioBookPlayer.Tests
     /// <summary>Choosing a file on SelectFilePage and showing its subtitles.</summary>
     public class FileTests
     {
-        static string home() => Directory.CreateTempSubdirectory("phone").FullName;
-
-        static void settings(string home, string mostRecent, params string[] records)
-        {
-            Directory.CreateDirectory(Path.Combine(home, "data"));
-            File.WriteAllText(Path.Combine(home, "data", "config.txt"), $"MostRecentFile:{mostRecent}\n" + string.Concat(records));
-        }
-
-        static string record(string fullName, int lenBlock, int repeat, int position, int timeUnits) =>
-            $"[PlayDataMp3]\nMp3FullFileName:{fullName}\nLenBlockInSecs:{lenBlock}\nRepeatTimes:{repeat}\nCurrentPosition:{position}\n" +
-            $"LastPosition:{position}\nLenMP3:12\nTimeToSync_ms:0\nTimeUnits:{timeUnits}\n[End]\n";
-
         [Fact]
         public void A_recent_file_picked_on_the_select_page_comes_back_with_its_settings()
         {
-            string folder = home();
+            string folder = Phone.NewHome();
             string book = Path.Combine(folder, "book.mp3"), other = Path.Combine(folder, "other.mp3");
             File.Copy(Phone.Data("book.mp3"), book);
             File.Copy(Phone.Data("book.srt"), Path.Combine(folder, "book.srt"));
-            settings(folder, other, record(book, 3, 4, 7, 0), record(other, 120, 2, 0, 1));
+            Phone.Settings(folder, other, Phone.Record(book, 3, 4, 7, 0), Phone.Record(other, 120, 2, 0, 1));
             using var phone = new Phone(folder);
             Assert.Equal("[other.mp3]", phone["currentMp3FileButton"]);
 
@@ -50,8 +38,8 @@ namespace AudioBookPlayer.Tests
         [Fact]
         public void The_select_page_leaves_out_the_placeholder_of_no_file()
         {
-            string folder = home();
-            settings(folder, "/nowhere/lost.mp3", record("/music/book.mp3", 60, 2, 0, 1));
+            string folder = Phone.NewHome();
+            Phone.Settings(folder, "/nowhere/lost.mp3", Phone.Record("/music/book.mp3", 60, 2, 0, 1));
             using var phone = new Phone(folder);
             Assert.Equal("[Select you own file(.MP3)]", phone["currentMp3FileButton"]);
 

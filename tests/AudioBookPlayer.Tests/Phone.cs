@@ -21,7 +21,7 @@ namespace AudioBookPlayer.Tests
 
         public Phone(string home = null)
         {
-            Home = home ?? Directory.CreateTempSubdirectory("phone").FullName;
+            Home = home ?? NewHome();
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "AndroidDevice.dll"))
             {
                 RedirectStandardInput = true,
@@ -50,6 +50,20 @@ namespace AudioBookPlayer.Tests
         public string Page { get; private set; }
 
         public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
+
+        public static string NewHome() => Directory.CreateTempSubdirectory("phone").FullName;
+
+        /// <summary>Writes the app's config.txt into a home before the phone starts.</summary>
+        public static void Settings(string home, string mostRecent, params string[] records)
+        {
+            Directory.CreateDirectory(Path.Combine(home, "data"));
+            File.WriteAllText(Path.Combine(home, "data", "config.txt"), $"MostRecentFile:{mostRecent}\n" + string.Concat(records));
+        }
+
+        /// <summary>One file's record in config.txt; with no time unit the record has no such line.</summary>
+        public static string Record(string fullName, int lenBlock, int repeat, int position, int? timeUnits) =>
+            $"[PlayDataMp3]\nMp3FullFileName:{fullName}\nLenBlockInSecs:{lenBlock}\nRepeatTimes:{repeat}\nCurrentPosition:{position}\n" +
+            $"LastPosition:{position}\nLenMP3:12\nTimeToSync_ms:0\n" + (timeUnits == null ? "" : $"TimeUnits:{timeUnits}\n") + "[End]\n";
 
         /// <summary>Copies a test file into the phone's home and gives its path there.</summary>
         public string Copy(string name, string asName = null)

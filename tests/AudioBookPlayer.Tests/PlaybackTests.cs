@@ -194,13 +194,9 @@ namespace AudioBookPlayer.Tests
         [Fact]
         public void Reading_the_settings_bounds_the_repeats_and_the_position_and_defaults_the_unit()
         {
-            string home = Directory.CreateTempSubdirectory("phone").FullName;
-            Directory.CreateDirectory(Path.Combine(home, "data"));
+            string home = Phone.NewHome();
             string first = Path.Combine(home, "first.mp3"), second = Path.Combine(home, "second.mp3");
-            File.WriteAllText(Path.Combine(home, "data", "config.txt"),
-                $"MostRecentFile:{first}\n" +
-                $"[PlayDataMp3]\nMp3FullFileName:{first}\nLenBlockInSecs:120\nRepeatTimes:-3\nCurrentPosition:50\nLastPosition:0\nLenMP3:12\nTimeToSync_ms:0\n[End]\n" +
-                $"[PlayDataMp3]\nMp3FullFileName:{second}\nLenBlockInSecs:3\nRepeatTimes:500\nCurrentPosition:5\nLastPosition:0\nLenMP3:12\nTimeToSync_ms:0\nTimeUnits:0\n[End]\n");
+            Phone.Settings(home, first, Phone.Record(first, 120, -3, 50, null), Phone.Record(second, 3, 500, 5, 0));
             using var started = new Phone(home);
 
             Assert.Equal("[first.mp3]", started["currentMp3FileButton"]);
