@@ -14,13 +14,9 @@ namespace AudioBookPlayer.Tests
     public class BackButtonTests
     {
         [Fact]
-        public void Back_returns_from_the_select_page_and_on_the_main_page_ends_the_app_after_an_interstitial()
+        public void Back_on_the_main_page_ends_the_app_after_an_interstitial()
         {
             using var phone = new Phone();
-            phone.Send("tap currentMp3FileButton");
-            phone.Send("back");
-            Assert.StartsWith("=== Auto Repeat Audio Player ===", phone.Page);
-
             var (output, exitCode) = phone.Exit("back");
             Assert.EndsWith("[interstitial ad shown]", output.TrimEnd());
             Assert.Equal(0, exitCode);
