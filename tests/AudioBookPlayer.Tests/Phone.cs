@@ -103,10 +103,12 @@ namespace AudioBookPlayer.Tests
         public string WaitFor(string name, Func<string, bool> shows, double seconds = 20)
         {
             var clock = Stopwatch.StartNew();
-            while (Send("") != null && !shows(this[name] ?? ""))
+            Send("");
+            while (!shows(this[name] ?? ""))
             {
                 Assert.True(clock.Elapsed.TotalSeconds < seconds, $"{name} never showed what was asked; last: {this[name]}");
                 Thread.Sleep(200);
+                Send("");
             }
             return this[name];
         }
