@@ -302,7 +302,7 @@ namespace AudioBookPlayer
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                secondSync.Text = timeSyncSubtitles.ToString("0.#") + "s";
+                secondSync.Text = (timeSyncSubtitles/1000.0).ToString("0.#") + "s";
 
             });
 

@@ -130,6 +130,16 @@ namespace AudioBookPlayer.Tests
             phone.Send("step steeperSubtitlesSync 0.5");
             phone.Send("tap stopBttn");
             Assert.Contains("TimeToSync_ms:500", phone.Saved(book));
+
+            // Coming back with the sync the stepper already shows still gives it in seconds.
+            phone.Open(phone.Copy("book.mp3", "other.mp3"));
+            phone.Send("tap playPauseBttn");
+            phone.Send("tap playPauseBttn");
+            phone.Send("step steeperSubtitlesSync 0.5");
+            phone.Send("tap currentMp3FileButton");
+            phone.Send("pick lvRecentFiles book.mp3");
+            phone.Send("back");
+            Assert.Equal("0.5s", phone["secondSync"]);
         }
     }
 }
