@@ -28,6 +28,7 @@ namespace MediaManager
         public event EventHandler<PositionChangedEventArgs> PositionChanged;
         public event EventHandler<StateChangedEventArgs> StateChanged;
         public event EventHandler<MediaItemEventArgs> MediaItemChanged;
+        public event EventHandler<MediaItemEventArgs> MediaItemFinished;
 
         public IMediaExtractor Extractor { get; } = new MediaExtractor();
         public MediaQueue Queue { get; } = new MediaQueue();
@@ -87,8 +88,8 @@ namespace MediaManager
             return Task.CompletedTask;
         }
 
-        // Reports the item it started, then the position. A handler that blocks holds back the next
-        // report and the next command.
+        // Reports the item it started, then the position; at the end, that the item finished, before
+        // the last position. A handler that blocks holds back the next report and the next command.
         void tick()
         {
             while (true)
@@ -111,6 +112,7 @@ namespace MediaManager
                         PositionChanged?.Invoke(this, new PositionChangedEventArgs(position));
                         continue;
                     }
+                    MediaItemFinished?.Invoke(this, new MediaItemEventArgs(Queue.Current));
                     PositionChanged?.Invoke(this, new PositionChangedEventArgs(Duration));
                     if (State == MediaPlayerState.Playing && Position >= Duration)
                     {

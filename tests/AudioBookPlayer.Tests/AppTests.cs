@@ -97,6 +97,17 @@ namespace AudioBookPlayer.Tests
                 Assert.Equal(MediaPlayerState.Paused, CrossMediaManager.Current.State);
                 mp3.SeekPosition(5);
                 Assert.Equal(5, CrossMediaManager.Current.Position.TotalSeconds);
+
+                open.SendClicked();
+                Assert.False(mp3.IsPause());
+                mp3.SeekPosition(11);
+                Assert.False(mp3.IsEnd());
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (!mp3.IsEnd() && clock.Elapsed.TotalSeconds < 5)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.True(mp3.IsEnd());
                 mp3.Stop();
                 Assert.False(mp3.IsPause());
                 Assert.Equal(MediaPlayerState.Stopped, CrossMediaManager.Current.State);

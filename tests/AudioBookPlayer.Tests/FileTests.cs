@@ -74,8 +74,12 @@ namespace AudioBookPlayer.Tests
 
             Assert.Equal("/music/book.mp3", directory.getRealFullPathNameFromURI("/music/book.mp3"));
             Assert.Equal("/music/book.mp3", directory.getRealFullPathNameFromURI("file:///music/book.mp3"));
-            Assert.Equal("/storage/primary/Audio/x.mp3",
+            Assert.Equal(Android.OS.Environment.ExternalStorageDirectory + "/Audio/x.mp3",
                 directory.getRealFullPathNameFromURI("content://com.android.externalstorage.documents/document/primary:Audio/x.mp3"));
+            Assert.Equal("/storage/1A2B-3C4D/Audio/x.mp3",
+                directory.getRealFullPathNameFromURI("content://com.android.externalstorage.documents/document/1A2B-3C4D:Audio/x.mp3"));
+            Assert.Equal("/music/book.mp3",
+                directory.getRealFullPathNameFromURI("content://com.android.providers.downloads.documents/document/raw%3A%2Fmusic%2Fbook.mp3"));
             Assert.Equal("/files/x.mp3", directory.getRealFullPathNameFromURI("content://com.example.provider/files/x.mp3"));
         }
 

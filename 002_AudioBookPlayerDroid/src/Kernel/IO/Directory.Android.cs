@@ -79,9 +79,9 @@ namespace AudioBookPlayer.Droid.Kernel.IO
                 var files = Directory.EnumerateFiles(primaryStoragePath, filterExtension, option).ToList();
                 tmpList.AddRange(files);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                tmpList.Add(ex.Message);
+                // Storage that cannot be read lists no files.
             }
             return tmpList.ToArray();
         }
@@ -120,14 +120,14 @@ namespace AudioBookPlayer.Droid.Kernel.IO
                     string type = split[0];
 
                     string fullPath = "" ;
-                    if ((int)Android.OS.Build.VERSION.SdkInt < 29)
+                    if ((int)Android.OS.Build.VERSION.SdkInt < 29 || "primary".Equals(type, StringComparison.OrdinalIgnoreCase))
                     {
                         fullPath = Android.OS.Environment.ExternalStorageDirectory?.ToString() + "/" + split[1];
                     }
                     else
                     {
-                        // On API 29 and later the path is built from the volume name, for example
-                        // "/storage/primary/Audio/book.mp3".
+                        // On API 29 and later another volume's path is built from its name, for
+                        // example "/storage/1A2B-3C4D/Audio/book.mp3".
                         fullPath = "/storage/" + type + "/" + split[1];
                     }
 
@@ -138,9 +138,14 @@ namespace AudioBookPlayer.Droid.Kernel.IO
                 {
 
                     string id = DocumentsContract.GetDocumentId(uri);
-                    // long.Parse throws if the document id is not numeric.
+                    // A non-numeric id such as "raw:/storage/emulated/0/Download/book.mp3" holds
+                    // the path itself; any other leaves the raw URI path.
+                    if (!long.TryParse(id, out long downloadId))
+                    {
+                        return id.StartsWith("raw:") ? id.Substring(4) : null;
+                    }
                     Android.Net.Uri contentUri = ContentUris.WithAppendedId(
-                            Android.Net.Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
+                            Android.Net.Uri.Parse("content://downloads/public_downloads"), downloadId);
                     return getDataColumn(_activity.ApplicationContext, contentUri, null, null);
                 }
                 else if (isMediaDocument(uri))
@@ -149,8 +154,8 @@ namespace AudioBookPlayer.Droid.Kernel.IO
                     String[] split = docId.Split(':');
                     String type = split[0];
 
-                    // Types other than image, video and audio leave this null when it is passed to
-                    // the query.
+                    // Types other than image, video and audio leave this null, and the raw URI path
+                    // is used.
                     Android.Net.Uri contentUri = null;
                     if ("image".Equals(type))
                     {
@@ -168,6 +173,10 @@ namespace AudioBookPlayer.Droid.Kernel.IO
                     // The id is passed as a bound argument, not concatenated into the selection.
                     String selection = "_id=?";
                     String[] selectionArgs = { split[1] };
+                    if (contentUri == null)
+                    {
+                        return null;
+                    }
 
                     return getDataColumn(_activity.ApplicationContext, contentUri, selection, selectionArgs);
                 }
@@ -194,8 +203,8 @@ namespace AudioBookPlayer.Droid.Kernel.IO
         {
             ICursor cursor = null;
             String column = "_data";
-            // Only the _data column is requested, so a provider without that column makes
-            // GetColumnIndexOrThrow throw.
+            // Only the _data column is requested; a provider without that column throws, and null
+            // is returned.
             String[] projection = { column };
 
             try
@@ -207,6 +216,9 @@ namespace AudioBookPlayer.Droid.Kernel.IO
                     int index = cursor.GetColumnIndexOrThrow(column);
                     return cursor.GetString(index);
                 }
+            }
+            catch (Exception)
+            {
             }
             finally
             {

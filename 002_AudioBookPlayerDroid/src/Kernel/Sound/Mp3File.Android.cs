@@ -81,6 +81,7 @@ namespace AudioBookPlayer.Droid.Kernel.Sound
             // If the file is missing, nothing plays and no handlers are attached.
             if (File.Exists(mp3FullNameFile))
             {
+                _statePlay = StateMedia.Play;
                 CrossMediaManager.Current.Play(mp3FullNameFile);
                 // Removing before adding keeps exactly one subscription per handler on the shared
                 // instance, however often Play is called.
@@ -88,6 +89,8 @@ namespace AudioBookPlayer.Droid.Kernel.Sound
                 CrossMediaManager.Current.PositionChanged += ON_Current_PositionChanged;
                 CrossMediaManager.Current.MediaItemChanged -= ON_Metadata;
                 CrossMediaManager.Current.MediaItemChanged += ON_Metadata;
+                CrossMediaManager.Current.MediaItemFinished -= _mediaPlayer_Completion;
+                CrossMediaManager.Current.MediaItemFinished += _mediaPlayer_Completion;
             }
 
         }
