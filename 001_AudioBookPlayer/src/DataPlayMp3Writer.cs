@@ -88,8 +88,8 @@ namespace AudioBookPlayer
             string[] split;
 
 
-            // FullName.
-            split = sr.ReadLine().Split(new Char[] { ':' });
+            // FullName, which may itself hold a ':'.
+            split = sr.ReadLine().Split(new Char[] { ':' }, 2);
             if (split.Length == 2)
             {
                 mp3DataInfo.FullName = split[1];
@@ -182,9 +182,9 @@ namespace AudioBookPlayer
                 while (!file.EndOfStream)
                 {
                     string line = file.ReadLine();
-                    // Any line with exactly one ':' counts as the most recent entry, so a later
-                    // matching line overwrites an earlier one.
-                    string[] split = line.Split(new Char[] { ':' });
+                    // Any line with a ':' counts as the most recent entry, so a later matching line
+                    // overwrites an earlier one.
+                    string[] split = line.Split(new Char[] { ':' }, 2);
 
                     // Most Recent
                     if (split.Length == 2)

@@ -422,6 +422,7 @@ namespace AudioBookPlayer
 
                         _blockAudioConfig.LenBlockInSecs = mp3File.LenBlockInSecs;
                         _blockAudioConfig.RepeatTimes = mp3File.RepeatTimes;
+                        _dataMp3.LenMp3 = mp3File.LenMP3;
                         createBlocks(_dataMp3.LenMp3);
                         if (_dataMp3.MostRecentFile != null)
                         {
@@ -679,9 +680,12 @@ namespace AudioBookPlayer
                     
                         createBlocks(lenMp3);
                         var blockSelected = getBlockBySeconds(_dataMp3.CurrentPosition);
-                        // getBlockBySeconds returns null when the saved position is past the
-                        // blocks, and Index is then read from null.
-                        _currentBlock = blockSelected.Index;
+                        // A saved position past the blocks gives null, and playback then starts in
+                        // block 0.
+                        if (blockSelected != null)
+                        {
+                            _currentBlock = blockSelected.Index;
+                        }
 
                         _dataMp3.MostRecentFile = _dataMp3.FindRecentFile(mp3FullNameSelected);
 
@@ -950,10 +954,12 @@ namespace AudioBookPlayer
             
             int iRepear = 0;
 
-            // Returns null when _currentBlock is out of range; the next line then dereferences it,
-            // so _currentBlock must point to a block in the current list.
+            // Null once _currentBlock has moved past the last block, whose repeats are then done.
             var currentBlock = getBlockByIndex(_currentBlock);
-
+            if (currentBlock == null)
+            {
+                return iRepear;
+            }
 
             currentBlock.CurrentRepeat++;    
             if(currentBlock.CurrentRepeat >= _blockAudioConfig.RepeatTimes){
@@ -1065,8 +1071,12 @@ namespace AudioBookPlayer
             }
 
             // getBlockByIndex returns null for an index out of range, e.g. after _currentBlock++
-            // on the last block, and Start is then read from null.
+            // on the last block; there is then no block left to repeat.
             BlockAudio currentBlock = getBlockByIndex(_currentBlock);
+            if (currentBlock == null)
+            {
+                return iRepearBlock;
+            }
             var iniBlock = currentBlock.Start;
             var endBlock = currentBlock.End;
             // End is exclusive, so with 30 s blocks a position of 30 ends block 0 (0..30).
@@ -1500,13 +1510,15 @@ namespace AudioBookPlayer
         }
 
         /// <summary>
-        /// The first Back press loads an interstitial ad and keeps the page; closing the ad exits
-        /// the process. Once the counter is above 0, Back behaves as usual.
+        /// The first Back press loads an interstitial ad and keeps the page; closing the ad saves
+        /// what is playing and exits the process. Any later Back, e.g. when the ad never loads,
+        /// behaves as usual.
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
             if (_counterViewIntersectialAds == 0){
                 setUpInterstitialAd();
+                _counterViewIntersectialAds++;
                 return true;
             }
             else
@@ -1533,11 +1545,16 @@ namespace AudioBookPlayer
         #region Events
 
         /// <summary>
-        /// Closing the interstitial ends the whole application.
+        /// Closing the interstitial ends the whole application, after saving a started file as Stop
+        /// does.
         /// </summary>
-        void Current_OnInterstitialClosed(object sender, EventArgs e)
+        async void Current_OnInterstitialClosed(object sender, EventArgs e)
         {
             _counterViewIntersectialAds++;
+            if (_currentMP3 != null)
+            {
+                await stopMp3File();
+            }
             System.Environment.Exit(0);
         }
 

@@ -1,6 +1,7 @@
 using AudioBookPlayer.Kernel;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace AudioBookPlayer
 {
@@ -67,11 +68,11 @@ namespace AudioBookPlayer
         internal Mp3FileInfo GetRecentFile()
         {
            Mp3FileInfo fileInfo = null;
-            // Returns null on an empty list; with entries this is the oldest one, because Peek
-            // reads the front of the queue.
+            // Returns null on an empty list; with entries this is the newest one, at the back of
+            // the queue.
             if (_recentFiles.Count > 0)
             {
-                fileInfo = _recentFiles.Peek();
+                fileInfo = _recentFiles.Last();
             }
             return fileInfo;
         }
@@ -98,8 +99,7 @@ namespace AudioBookPlayer
         {
             foreach (var fileInfo in _recentFiles)
             {
-                // Compares full paths, while AddRecentFile dedupes on file name alone, so a
-                // same-named file from another folder never gets its position updated here.
+                // Compares full paths, as AddRecentFile does when it dedupes.
                 if(fileInfo.FullName == mp3FullFileName)
                 {
                     fileInfo.LastPosition = currentPosition;
@@ -167,12 +167,8 @@ namespace AudioBookPlayer
             bool exists = false;
             foreach (var fileInfo in _recentFiles)
             {
-                // Matches on file name without folder, so two paths ending in the same name count
-                // as duplicates.
-                string filename = Path.GetFileName(fileInfo.FullName);
-                string filenameToTest = Path.GetFileName(mp3FullName);
-
-                if (filename == filenameToTest)
+                // Matches on the full path, so a same-named file from another folder is a new entry.
+                if (fileInfo.FullName == mp3FullName)
                 {
                     exists = true;
                     break;

@@ -17,9 +17,15 @@ namespace MarcTron.Plugin
         public bool UserPersonalizedAds { get; set; }
         public string AdsId { get; set; }
 
+        /// <summary>Set by a test: with the phone offline no interstitial loads.</summary>
+        public bool Offline { get; set; }
+
         public void LoadInterstitial(string adUnitId)
         {
-            OnInterstitialLoaded?.Invoke(this, EventArgs.Empty);
+            if (!Offline)
+            {
+                OnInterstitialLoaded?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         public void ShowInterstitial()

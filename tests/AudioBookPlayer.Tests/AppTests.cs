@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using AudioBookPlayer.Kernel.Banners;
 using AudioBookPlayer.Kernel.Sound;
+using MarcTron.Plugin;
 using MarcTron.Plugin.Controls;
 using MediaManager;
 using MediaManager.Player;
@@ -14,12 +15,17 @@ namespace AudioBookPlayer.Tests
     public class BackButtonTests
     {
         [Fact]
-        public void Back_on_the_main_page_ends_the_app_after_an_interstitial()
+        public void Back_on_the_main_page_ends_the_app_after_an_interstitial_and_saves_what_plays()
         {
             using var phone = new Phone();
+            string book = phone.Copy("book.mp3");
+            phone.Open(book);
+            phone.Send("tap playPauseBttn");
+            phone.WaitFor("ltCurrentPositionMp3", shown => Phone.Seconds(shown) >= 2);
             var (output, exitCode) = phone.Exit("back");
             Assert.EndsWith("[interstitial ad shown]", output.TrimEnd());
             Assert.Equal(0, exitCode);
+            Assert.Matches("CurrentPosition:[2-9]", phone.Saved(book));
         }
     }
 
@@ -61,6 +67,15 @@ namespace AudioBookPlayer.Tests
         public void Going_to_sleep_stores_the_main_page_file()
         {
             Assert.Equal(Path.Combine(_app.DataFolder, "Japanese_MikuRealJapanese.mp3"), Application.Current.Properties["mp3FileSelected"]);
+        }
+
+        [Fact]
+        public void Back_leaves_as_usual_when_the_interstitial_never_loads()
+        {
+            var main = (MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
+            CrossMTAdmob.Current.Offline = true;
+            Assert.True(main.SendBackButtonPressed());
+            Assert.False(main.SendBackButtonPressed());
         }
 
         [Fact]

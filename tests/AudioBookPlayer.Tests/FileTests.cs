@@ -16,10 +16,13 @@ namespace AudioBookPlayer.Tests
             string folder = Phone.NewHome();
             string book = Path.Combine(folder, "book.mp3"), other = Path.Combine(folder, "other.mp3");
             File.Copy(Phone.Data("book.mp3"), book);
+            File.Copy(Phone.Data("book.mp3"), other);
             File.Copy(Phone.Data("book.srt"), Path.Combine(folder, "book.srt"));
-            Phone.Settings(folder, other, Phone.Record(book, 3, 4, 7, 0), Phone.Record(other, 120, 2, 0, 1));
+            Phone.Settings(folder, other, Phone.Record(book, 3, 4, 20, 0, 30), Phone.Record(other, 120, 2, 0, 1));
             using var phone = new Phone(folder);
             Assert.Equal("[other.mp3]", phone["currentMp3FileButton"]);
+            phone.Send("tap playPauseBttn");
+            phone.Send("tap stopBttn");
 
             phone.Send("tap currentMp3FileButton");
             Assert.Equal("other.mp3 | book.mp3", phone["lvRecentFiles"]);
@@ -28,7 +31,8 @@ namespace AudioBookPlayer.Tests
 
             phone.Send("back");
             Assert.Equal("[book.mp3]", phone["currentMp3FileButton"]);
-            Assert.Equal("00:07", phone["ltCurrentPositionMp3"]);
+            Assert.Equal("00:20", phone["ltCurrentPositionMp3"]);
+            Assert.StartsWith("Current block: 6 ", phone["ltCurrentBlock"]);
             Assert.Equal("<3>", phone["blockLenSecs"]);
             Assert.StartsWith("Seconds ", phone["cbBlockTimeUnits"]);
             Assert.Equal("<4>", phone["repeatBlock"]);

@@ -61,9 +61,9 @@ namespace AudioBookPlayer.Tests
         }
 
         /// <summary>One file's record in config.txt; with no time unit the record has no such line.</summary>
-        public static string Record(string fullName, int lenBlock, int repeat, int position, int? timeUnits) =>
+        public static string Record(string fullName, int lenBlock, int repeat, int position, int? timeUnits, int length = 12) =>
             $"[PlayDataMp3]\nMp3FullFileName:{fullName}\nLenBlockInSecs:{lenBlock}\nRepeatTimes:{repeat}\nCurrentPosition:{position}\n" +
-            $"LastPosition:{position}\nLenMP3:12\nTimeToSync_ms:0\n" + (timeUnits == null ? "" : $"TimeUnits:{timeUnits}\n") + "[End]\n";
+            $"LastPosition:{position}\nLenMP3:{length}\nTimeToSync_ms:0\n" + (timeUnits == null ? "" : $"TimeUnits:{timeUnits}\n") + "[End]\n";
 
         /// <summary>Copies a test file into the phone's home and gives its path there.</summary>
         public string Copy(string name, string asName = null)

@@ -64,6 +64,10 @@ namespace AudioBookPlayer.Tests
             Assert.Equal("00:00", phone["ltCurrentPositionMp3"]);
             phone.Send("tap forward30secBttn");
             Assert.Equal("00:30", phone["ltCurrentPositionMp3"]);
+
+            // Played from past the last block.
+            phone.Send("tap playPauseBttn");
+            Assert.Equal("00:12", phone["endPositionMp3"]);
         }
 
         [Fact]
@@ -142,6 +146,13 @@ namespace AudioBookPlayer.Tests
             phone.WaitFor("playPauseBttn", shown => shown == Play);
             Assert.True(clock.Elapsed.TotalSeconds > 3, "the last block was not played again");
             Assert.Contains("CurrentPosition:0", phone.Saved(book));
+
+            // One block ending at the end of the media, played once up to it.
+            phone.Send("type blockLenSecs 12");
+            phone.Send("type repeatBlock 1");
+            phone.Send("tap playPauseBttn");
+            phone.Send("tap forward30secBttn");
+            phone.WaitFor("playPauseBttn", shown => shown == Play);
         }
 
         [Fact]
@@ -213,11 +224,13 @@ namespace AudioBookPlayer.Tests
         }
 
         [Fact]
-        public void Recent_files_keep_five_drop_the_oldest_and_hold_a_file_name_once()
+        public void Recent_files_keep_five_drop_the_oldest_and_hold_a_path_once()
         {
             using var phone = new Phone();
-            phone.Open(phone.Copy("book.mp3"));
+            string book = phone.Copy("book.mp3");
+            phone.Open(book);
             phone.Open(phone.Copy("book.mp3", "other.mp3"));
+            phone.Open(book);
             phone.Send("tap currentMp3FileButton");
             const string recent = "other.mp3 | book.mp3 | Japanese_MikuRealJapanese.mp3 | TED_Talks_JamesWebbSpaceTelescope.mp4 | Example_LEVEL_4_ExamCAE.mp3";
             Assert.Equal(recent, phone["lvRecentFiles"]);
@@ -225,8 +238,11 @@ namespace AudioBookPlayer.Tests
 
             Directory.CreateDirectory(Path.Combine(phone.Home, "copy"));
             phone.Open(phone.Copy("book.mp3", Path.Combine("copy", "book.mp3")));
+            phone.Send("tap playPauseBttn");
+            Assert.Equal("00:12", phone["endPositionMp3"]);
+            phone.Send("tap stopBttn");
             phone.Send("tap currentMp3FileButton");
-            Assert.Equal(recent, phone["lvRecentFiles"]);
+            Assert.Equal("book.mp3 | other.mp3 | book.mp3 | Japanese_MikuRealJapanese.mp3 | TED_Talks_JamesWebbSpaceTelescope.mp4", phone["lvRecentFiles"]);
         }
     }
 }
