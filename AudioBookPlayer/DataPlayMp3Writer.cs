@@ -68,7 +68,6 @@ namespace AudioBookPlayer
                 command = string.Format("MostRecentFile:{0}", playData.MostRecentFile.FullName);
                 outputFile.WriteLine(command);
 
-                int i = 0;
                 foreach (Mp3FileInfo recentFile in playData.RecentFiles)
                 {
                     // Entries holding the NOFILES placeholder text are skipped so the prompt is
@@ -77,7 +76,6 @@ namespace AudioBookPlayer
                     { continue; }
 
                     write(outputFile, recentFile);
-                    i++;
                 }
             }
             return 0;
@@ -100,8 +98,7 @@ namespace AudioBookPlayer
             if (split.Length == 2)
             {
                 // int.Parse throws on a non-numeric value, which aborts the whole load.
-                int lenBlockInSecs = int.Parse(split[1]);
-                mp3DataInfo.LenBlockInSecs = lenBlockInSecs;
+                mp3DataInfo.LenBlockInSecs = int.Parse(split[1]);
             }
 
             // RepeatTime.

@@ -306,7 +306,7 @@ namespace AudioBookPlayer
 
             });
 
-            double timeSeg = (double)timeSyncSubtitles/1000.0;
+            double timeSeg = timeSyncSubtitles/1000.0;
             Device.BeginInvokeOnMainThread(() =>
             {
                 steeperSubtitlesSync.Value = timeSeg;
@@ -597,7 +597,6 @@ namespace AudioBookPlayer
             _numberRepeatBacks = 0;            
             
             await MediaManager.CrossMediaManager.Current.Stop();
-            Button playPauseButton = this.FindByName<Button>("playPauseBttn");
 
             _dataMp3.CurrentPosition = _currentSecondsPlay;
             _dataMp3.UpdateRecentFiles(_dataMp3.Mp3FullFileName, _dataMp3.CurrentPosition);
@@ -665,10 +664,7 @@ namespace AudioBookPlayer
                     }else{
                         Button playPauseButton = this.FindByName<Button>("playPauseBttn");
                         playPauseButton.ImageSource = ImageSource.FromFile("twotone_pause_circle_outline_24.xml");
-                        MediaManager.Media.IMediaExtractor imediaExtractor = CrossMediaManager.Current.Extractor;
-                        var task = imediaExtractor.CreateMediaItem(mp3FullNameSelected);
-                        await task;
-                        var imediaItem = task.Result;
+                        var imediaItem = await CrossMediaManager.Current.Extractor.CreateMediaItem(mp3FullNameSelected);
                         // Whole seconds; createBlocks, the slider and the end check all use this
                         // truncated length.
                         Int32 lenMp3 = (int)imediaItem.Duration.TotalSeconds;
@@ -772,8 +768,7 @@ namespace AudioBookPlayer
             {
                 if (_dataMp3.MostRecentFile.HasSubtitles)
                 {
-                    double diff = (double)currentPosition_ms;
-                    double currentPositionSeg = (double)(diff / 1000.0);
+                    double currentPositionSeg = currentPosition_ms / 1000.0;
                     SubtitlesParser.SubtitleItem subtitleItem = _dataMp3.MostRecentFile.GetSubtitleItemFromSecond(currentPositionSeg);
                     if (subtitleItem != null)
                     {
@@ -1040,8 +1035,6 @@ namespace AudioBookPlayer
                     // resumes at _returnToSecondsPlay.
                     _state = StatePlayer.Seeking;
                     _returnToSecondsPlay = (int)_blockIniTimeBack;
-                    var endShow = _blockEndTimeBack;
-                    var iniShow = _blockIniTimeBack;
 
                     await MediaManager.CrossMediaManager.Current.Pause();
                     await MediaManager.CrossMediaManager.Current.SeekTo(TimeSpan.FromSeconds(_blockIniTimeBack));
@@ -1077,8 +1070,6 @@ namespace AudioBookPlayer
             {
                 return iRepearBlock;
             }
-            var iniBlock = currentBlock.Start;
-            var endBlock = currentBlock.End;
             // End is exclusive, so with 30 s blocks a position of 30 ends block 0 (0..30).
             if (currentBlock.End <= currentPositionSecs)
             {
@@ -1155,7 +1146,6 @@ namespace AudioBookPlayer
             // the block or passage start chosen by the check that paused playback.
             _currentSecondsPlay = _returnToSecondsPlay;
 
-            var sCurrentPosition = FormatHHMMSSFromSeconds(_currentSecondsPlay);
             await CrossMediaManager.Current.SeekTo(TimeSpan.FromSeconds(_currentSecondsPlay));
             await CrossMediaManager.Current.Play();
         }
@@ -1327,8 +1317,6 @@ namespace AudioBookPlayer
 
         private void onPositionBySlider_ValueChanged(object sender, ValueChangedEventArgs e)
         {
-            var newValue = e.NewValue;
-            int diff = (int)Math.Abs(e.NewValue - e.OldValue);
         }
 
         private async void back5secBttn_Clicked(object sender, EventArgs e){
@@ -1385,18 +1373,17 @@ namespace AudioBookPlayer
         /// </summary>
         public void AddTickMarksForSlider(StackLayout view, int blockSeconds)
         {
-            var fullWidth = ((VisualElement)sliderMp3).Bounds.Width;
-            var segundos = blockSeconds;
-            int numDivisores = (int)sliderMp3.Maximum / segundos;
+            var fullWidth = sliderMp3.Bounds.Width;
+            int numDivisores = (int)sliderMp3.Maximum / blockSeconds;
 
 
             view.BackgroundColor = Color.Yellow;
             view.WidthRequest = sliderMp3.WidthRequest;
-            double inc = (double)sliderMp3.Maximum/view.WidthRequest;
+            double inc = sliderMp3.Maximum/view.WidthRequest;
 
 
             view.Children.Clear();
-            double offset = (fullWidth-(double)sliderMp3.WidthRequest) / 2;
+            double offset = (fullWidth-sliderMp3.WidthRequest) / 2;
             offset = 0;//Offset da barra.
             for (int i = 0; i <= numDivisores; i++)
             {
@@ -1449,10 +1436,6 @@ namespace AudioBookPlayer
 
             _dataMp3.CurrentPosition = newPosition;
             _currentSecondsPlay = newPosition;
-
-            var block = string.Format("Current block: {0}", indexBlock);
-
-            Slider aSliderMp3 = this.FindByName<Slider>("sliderMp3");
 
             MediaManager.CrossMediaManager.Current.SeekTo(TimeSpan.FromSeconds(newPosition));
 

@@ -74,7 +74,6 @@ namespace AudioBookPlayer.Kernel
         {
             SubtitleItem sItemFound = null;
 
-            DateTime begin = DateTime.Now;
             if (this._subtitlesItems != null)
             {
                 // Subtitle times are in ms, so 2.5 s becomes 2500.
@@ -95,8 +94,6 @@ namespace AudioBookPlayer.Kernel
                     }
                 }
             }
-            DateTime end = DateTime.Now;
-            var diff = end - begin;
 
             return sItemFound;
         }
@@ -108,7 +105,6 @@ namespace AudioBookPlayer.Kernel
         {
             SubtitleItem sItemFound = null;
 
-            DateTime begin = DateTime.Now;
             if (this._subtitlesItems != null)
             {
                 // Only the key's start matters to the comparer, so 12.3 s looks up 12300 ms; the
@@ -138,7 +134,6 @@ namespace AudioBookPlayer.Kernel
             // book.srt.
             var subtitleFilename = Path.Combine(myFolder, basename + ".srt");          // Subtitles has to have the same name as mp3 with .srt extension
 
-            StringBuilder readStringBuilder = new StringBuilder();
             SrtParser srtParser = new SrtParser();
 
             // Opened before the try, so a missing .srt throws out of this method and is not caught
@@ -162,12 +157,6 @@ namespace AudioBookPlayer.Kernel
                         if (!this._subtitlesItems.ContainsKey(time))
                         {
                             this._subtitlesItems.Add(time, item);
-                        }
-                        else
-                        {
-                            TimeSpan from = TimeSpan.FromMilliseconds(item.StartTime);
-                            TimeSpan to = TimeSpan.FromMilliseconds(item.EndTime);
-                            bool conflict = this._subtitlesItems.ContainsKey(time);
                         }
                     }
                     catch (Exception ex)
