@@ -200,7 +200,7 @@ namespace AudioBookPlayer
             
             createBlocks(endPosition);
             } catch (Exception){
-                Application.Current.Properties["mp3FileSelected"] = "Select you own file(.MP3)";
+                Application.Current.Properties["mp3FileSelected"] = DataPlayMp3Writer.NOFILES;
             }
         }
 

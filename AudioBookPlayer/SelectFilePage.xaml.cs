@@ -45,7 +45,7 @@ namespace AudioBookPlayer
                 _files.Add(dataFile);
 
                 // That label is kept in _files but left out of the visible list.
-                if (nameFile != "Select you own file(.MP3)")
+                if (nameFile != DataPlayMp3Writer.NOFILES)
                 {
                     justFileNames.Add(nameFile);
                 }
